@@ -25,10 +25,10 @@ namespace VELMENEX.Net
                 long milliSec = 0;
 
                 using (System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream()))
-                    long.TryParse(reader.ReadToEnd().Split('=')[1], out milliSec);
+                    milliSec = long.Parse(reader.ReadToEnd().Split('=')[1]);
 
                 // The response holds milliseconds since 1970 after the first '='; if parsing fails
-                // the value stays 0 and the clock is set to 1970.
+                // Parse throws and the catch below schedules a retry.
                 _SyncTime = new DateTime(1970, 1, 1).AddMilliseconds(milliSec);
                 _SyncTime = TimeZone.CurrentTimeZone.ToLocalTime(_SyncTime);
 

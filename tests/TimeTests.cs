@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using VELMENEX.Net;
 using Xunit;
@@ -12,12 +13,15 @@ public class TimeTests
     [Fact]
     public void SyncRetriesUntilServerAnswersThenNowRuns()
     {
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
+        TcpListener bad = new TcpListener(IPAddress.Loopback, 0);
+        bad.Start();
+        int port = ((IPEndPoint)bad.LocalEndpoint).Port;
         WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+        bad.AcceptSocketAsync().ContinueWith(t => { t.Result.Receive(new byte[4096]); t.Result.Send(Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\n\r\n0=x")); t.Result.Close(); });
 
+        Time.Sync();
+        Assert.False(Time.IsSync);
+        bad.Stop();
         Time.Sync();
         Assert.False(Time.IsSync);
 
