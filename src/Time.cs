@@ -29,11 +29,14 @@ namespace VELMENEX.Net
 
                 // The response holds milliseconds since 1970 after the first '='; if parsing fails
                 // Parse throws and the catch below schedules a retry.
-                _SyncTime = new DateTime(1970, 1, 1).AddMilliseconds(milliSec);
-                _SyncTime = TimeZone.CurrentTimeZone.ToLocalTime(_SyncTime);
+                lock (_Stopwatch)
+                {
+                    _SyncTime = new DateTime(1970, 1, 1).AddMilliseconds(milliSec);
+                    _SyncTime = TimeZone.CurrentTimeZone.ToLocalTime(_SyncTime);
 
-                _Stopwatch.Reset();
-                _Stopwatch.Start();
+                    _Stopwatch.Reset();
+                    _Stopwatch.Start();
+                }
             }
             catch (Exception)
             {
@@ -52,7 +55,7 @@ namespace VELMENEX.Net
         {
             // The stopwatch runs from the moment the fetched time was stored, so the result
             // advances with elapsed time and ignores the machine clock.
-            get { return _SyncTime.Add(_Stopwatch.Elapsed); }
+            get { lock (_Stopwatch) return _SyncTime.Add(_Stopwatch.Elapsed); }
         }
     }
 }
